@@ -36,9 +36,9 @@ namespace Obretia
             if (instance == null)
             {
 
-                if (UnityEngine.Application.systemLanguage == SystemLanguage.English)
+                if (UnityEngine.Application.systemLanguage == SystemLanguage.French)
                 {
-                    // Device language picks the list index: English 1, Arabic 2, anything else
+                    // Device language picks the list index: French 1, Arabic 2, anything else
                     // stays 0.
                     _curLg = 1;
                 }
@@ -70,10 +70,17 @@ namespace Obretia
 
         public void Start()
         {
+            Firebase.Messaging.FirebaseMessaging.TokenReceived += OnTokenReceived;
+        }
+
+        public void OnTokenReceived(object sender, Firebase.Messaging.TokenReceivedEventArgs token)
+        {
+            _firebaseToken = token.Token;
         }
 
         private void OnDestroy()
         {
+            Firebase.Messaging.FirebaseMessaging.TokenReceived -= OnTokenReceived;
         }
     }
 }
