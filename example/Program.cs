@@ -142,14 +142,17 @@ public class Screen
             now[go] = state;
             _last.TryGetValue(go, out before);
             string label = Label(go);
+            // Shown or hidden is said of the object whose parent stayed as it was.
+            Transform parent = go.transform.parent;
+            bool said = parent == null || !_last.ContainsKey(parent.gameObject) || _last[parent.gameObject].ContainsKey("shown") == parent.gameObject.activeInHierarchy;
             if (!go.activeInHierarchy)
             {
-                if (before != null && before.ContainsKey("shown")) Console.WriteLine(label + " hidden");
+                if (said && before != null && before.ContainsKey("shown")) Console.WriteLine(label + " hidden");
                 continue;
             }
             if (before == null || !before.ContainsKey("shown"))
             {
-                if (before != null) Console.WriteLine(label + " shown");
+                if (said && before != null) Console.WriteLine(label + " shown");
                 before = blank;
             }
             foreach (KeyValuePair<string, string> prop in state)
