@@ -25,6 +25,21 @@ namespace GameSparks.Api.Responses
 
         /// <summary>The "scriptData" object; null when absent.</summary>
         public GSData ScriptData => BaseData.GetGSData("scriptData");
+
+        /// <summary>The objects of the list under key, each made into a T; empty when absent.</summary>
+        internal static List<T> ListOf<T>(GSData data, string key, Func<GSData, T> make)
+        {
+            List<T> list = new List<T>();
+            List<GSData> items = data.GetGSDataList(key);
+            if (items != null)
+            {
+                foreach (GSData item in items)
+                {
+                    list.Add(make(item));
+                }
+            }
+            return list;
+        }
     }
 
     /// <summary>Answers that list challenges. Its nested types are reached through the derived
@@ -34,22 +49,7 @@ namespace GameSparks.Api.Responses
         protected ChallengeInstancesResponse(GSData data) : base(data) { }
 
         /// <summary>The "challengeInstances" list; empty when absent.</summary>
-        public List<_Challenge> ChallengeInstances
-        {
-            get
-            {
-                List<_Challenge> list = new List<_Challenge>();
-                List<GSData> items = BaseData.GetGSDataList("challengeInstances");
-                if (items != null)
-                {
-                    foreach (GSData item in items)
-                    {
-                        list.Add(new _Challenge(item));
-                    }
-                }
-                return list;
-            }
-        }
+        public List<_Challenge> ChallengeInstances => ListOf(BaseData, "challengeInstances", d => new _Challenge(d));
 
         /// <summary>One challenge: {challengeId, nextPlayer, scriptData, shortCode, state, endDate,
         /// challenger {id, name}, accepted [{id, name}]}.</summary>
@@ -95,22 +95,7 @@ namespace GameSparks.Api.Responses
             }
 
             /// <summary>"accepted"; empty when absent.</summary>
-            public List<_PlayerDetail> Accepted
-            {
-                get
-                {
-                    List<_PlayerDetail> list = new List<_PlayerDetail>();
-                    List<GSData> items = _data.GetGSDataList("accepted");
-                    if (items != null)
-                    {
-                        foreach (GSData item in items)
-                        {
-                            list.Add(new _PlayerDetail(item));
-                        }
-                    }
-                    return list;
-                }
-            }
+            public List<_PlayerDetail> Accepted => ListOf(_data, "accepted", d => new _PlayerDetail(d));
 
             public class _PlayerDetail
             {
@@ -144,22 +129,7 @@ namespace GameSparks.Api.Responses
         internal LeaderboardDataResponse(GSData data) : base(data) { }
 
         /// <summary>The rows of "data"; empty when absent.</summary>
-        public List<_LeaderboardData> Data
-        {
-            get
-            {
-                List<_LeaderboardData> list = new List<_LeaderboardData>();
-                List<GSData> items = BaseData.GetGSDataList("data");
-                if (items != null)
-                {
-                    foreach (GSData item in items)
-                    {
-                        list.Add(new _LeaderboardData(item));
-                    }
-                }
-                return list;
-            }
-        }
+        public List<_LeaderboardData> Data => ListOf(BaseData, "data", d => new _LeaderboardData(d));
 
         public class _LeaderboardData
         {
