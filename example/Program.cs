@@ -40,7 +40,10 @@ public static class Program
             {
                 Console.WriteLine("! " + (e.InnerException ?? e).Message);
             }
+            string scene = SceneManager.GetActiveScene().name;
             PlayerLoop.RunFrame(seconds);
+            // A scene just loaded gets its first frame too, which hands it the answers it asked for.
+            if (SceneManager.GetActiveScene().name != scene) PlayerLoop.RunFrame();
             screen.Print();
         }
     }
@@ -152,7 +155,8 @@ public class Screen
             }
             if (before == null || !before.ContainsKey("shown"))
             {
-                if (said && before != null) Console.WriteLine(label + " shown");
+                // A new panel, having nothing else to show, is said to be shown.
+                if (said && (before != null || go.GetComponent<Behaviour>() == null)) Console.WriteLine(label + " shown");
                 before = blank;
             }
             foreach (KeyValuePair<string, string> prop in state)

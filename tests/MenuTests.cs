@@ -90,8 +90,10 @@ public class MenuTests
     {
         World w = new World().SignIn();
         M.ProcessMenu(0);
+        w.Frame();
         Assert.False(M._nextPageStartedButt.interactable);
         M.PressedNextStartedChalsPage();
+        w.Frame();
         Assert.Equal(1, (int)w.Last("ListChallengeRequest")["offset"]);
         Assert.True(M._prevPageStartedButt.interactable);
         Assert.Equal("2", M._pageResultsStartedChals.text);
@@ -114,6 +116,7 @@ public class MenuTests
     {
         World w = new World().SignIn().On("ListChallengeRequest", Issued);
         M.ProcessMenu(1);
+        w.Frame();
         Assert.True(Shown(M._createChallengesPanel));
         Assert.Equal("ISSUED", (string)w.Last("ListChallengeRequest")["state"]);
         Assert.Equal(1, M._chalListContent.childCount);
@@ -128,6 +131,7 @@ public class MenuTests
         Assert.Equal("Players 3", M._valueSlideMaxPText.text);
         Assert.Equal(" + 2 days", M._valueSlideText.text);
         M.PressedCreateChallenge();
+        w.Frame();
         JsonObject create = w.Last("CreateChallengeRequest");
         Assert.Equal("ronda", (string)create["challengeShortCode"]);
         Assert.Equal(3, (int)create["maxPlayers"]);
@@ -138,6 +142,7 @@ public class MenuTests
         Assert.Contains("Participants \nSam ", M._chalDetailText.text);
         Assert.True(Shown(M._removeChalButton));
         M.PressedRemoveChal();
+        w.Frame();
         Assert.Equal("mine00000001", (string)w.Last("WithdrawChallengeRequest")["challengeInstanceId"]);
         M.PressedInfoCreateChals();
         Assert.True(Shown(M._tutoPanel));
@@ -150,8 +155,10 @@ public class MenuTests
         for (int i = 0; i < 10; i++) ten += (i > 0 ? "," : "") + "{'challengeId':'mine0000000" + i + "','shortCode':'dos','state':'ISSUED','endDate':'2026-12-20T10:00:00Z','scriptData':{'maxP':2},'challenger':{'id':'me','name':'Sam'},'accepted':[]}";
         World w = new World().SignIn().On("ListChallengeRequest", ten + "]}");
         M.ProcessMenu(1);
+        w.Frame();
         Assert.False(M._createChalButton.interactable);
         M.PressedCreateChallenge();
+        w.Frame();
         Assert.Empty(w.SentAs("CreateChallengeRequest"));
         Assert.True(Shown(M._infoPanel));
         Assert.Equal(LanguageManager.Instance.GetTextValue("error"), M._textInfo.text);
@@ -164,6 +171,7 @@ public class MenuTests
         w.On("FindChallengeRequest", "{'challengeInstances':[{'challengeId':'open00000002','shortCode':'ronda','state':'ISSUED','endDate':'2026-12-20T10:00:00Z','scriptData':{'maxP':4,'ronda_type':'41'},'challenger':{'id':'p2','name':'Ali'},'accepted':[{'id':'p2','name':'Ali'}]}]}");
         w.On("getPlayerInfo", "{'scriptData':{'playerInfo':{'name':'Ali','online':false,'lastSeen':'yesterday','country':'MA','city':'N/A'}}}");
         M.ProcessMenu(2);
+        w.Frame();
         Assert.True(Shown(M._findChallengesPanel));
         JsonObject find = w.Last("FindChallengeRequest");
         Assert.Equal("PUBLIC", (string)find["accessType"]);
@@ -173,12 +181,15 @@ public class MenuTests
         Assert.True(Shown(M._joinButton));
         Assert.Contains("Challenger\nAli\n", M._chalDetailFindDetailText.text);
         M.PressedDisplayPlayerInfoFindChal();
+        w.Frame();
         Assert.Equal("p2", (string)w.Last("getPlayerInfo")["pid"]);
         Assert.Equal("Name\nAli\nLast seen\nyesterday\nCountry\nMA \nCity\nNot shared", M._playerInfoFindChalText.text);
         M.PressedJoinChallenge();
+        w.Frame();
         Assert.Equal("open00000002", (string)w.Last("JoinChallengeRequest")["challengeInstanceId"]);
         Assert.Equal(2, w.SentAs("FindChallengeRequest").Count);
         M.PressedNextAvailableChalsPage();
+        w.Frame();
         Assert.Equal(1, (int)w.Last("FindChallengeRequest")["offset"]);
     }
 
@@ -189,6 +200,7 @@ public class MenuTests
         w.On("LeaderboardDataRequest", "{'data':[{'userId':'p2','userName':'Ali','points':50},{'userId':'me','userName':'Sam','points':42}]}");
         w.On("GetLeaderboardEntriesRequest", "{'dos_ld':{'userName':'Sam','rank':2,'points':42}}");
         M.ProcessMenu(3);
+        w.Frame();
         Assert.True(Shown(M._statsPanel));
         Assert.Equal("dos_ld", (string)w.Last("LeaderboardDataRequest")["leaderboardShortCode"]);
         Assert.Equal("Ali", M._statsNamesList[0].text);
@@ -199,6 +211,7 @@ public class MenuTests
         Assert.Equal("Sam is ranked 2 ! \nScore:  42 ! ", M._myRankText.text);
         w.On("GetLeaderboardEntriesRequest", "{'ronda_ld':{}}");
         M.PressedLDType();
+        w.Frame();
         Assert.Equal("Ronda", M._LDTypeButtonText.text);
         Assert.Equal("ronda_ld", (string)w.Last("LeaderboardDataRequest")["leaderboardShortCode"]);
         Assert.Equal(LanguageManager.Instance.GetTextValue("notranked"), M._myRankText.text);
@@ -209,14 +222,18 @@ public class MenuTests
     {
         World w = new World().SignIn();
         M.ProcessMenu(4);
+        w.Frame();
         Assert.True(Shown(M._optionsPanel));
         M.ToggleShowCity();
+        w.Frame();
         Assert.Equal(0, (int)w.Last("toggle_city")["val"]);
         Assert.Equal("Show my city : Off", M._toggCityText.text);
         M.ToggleShowNotifs();
+        w.Frame();
         Assert.Equal(1, (int)w.Last("toggle_notifs")["val"]);
         Assert.Equal("Notifications : On", M._toggNotifsText.text);
         M.PressedChangeLanguage();
+        w.Frame();
         Assert.Equal("fr", (string)w.Last("switch_lg")["lg"]);
         Assert.Equal("Cartes", M._titleText.text);
         Assert.Equal("Afficher ma ville : Désactivé", M._toggCityText.text);
@@ -224,6 +241,7 @@ public class MenuTests
         Assert.True(Shown(M._displayNamePanel));
         M._displayNamePanel.GetChild(1).GetComponent<InputField>().text = "Samir";
         M.ProcessDisplayName();
+        w.Frame();
         Assert.Equal("Samir", (string)w.Last("request_name")["dispname"]);
         Assert.True(Shown(M._optionsPanel));
         Assert.False(M._reqNewNameButton.interactable);
@@ -234,16 +252,20 @@ public class MenuTests
     {
         World w = new World().SignIn().On("toggle_country", Error).On("switch_lg", Error);
         M.ProcessMenu(4);
+        w.Frame();
         M.ToggleShowCountry();
+        w.Frame();
         Assert.False(GlobalGameManager.instance._showCountry);
         Assert.True(Shown(M._infoPanel));
         M.PressedBack();
         M.PressedChangeLanguage();
+        w.Frame();
         Assert.Equal(0, GlobalGameManager.instance._curLg);
         Assert.Equal("Cards", M._titleText.text);
         M.PressedBack();
         M.PressedReqNewName();
         M.ProcessDisplayName();
+        w.Frame();
         Assert.Empty(w.SentAs("request_name"));
         Assert.True(Shown(M._displayNamePanel));
     }
@@ -253,6 +275,7 @@ public class MenuTests
     {
         World w = new World().SignIn().On("CreateChallengeRequest", "{'challengeInstanceId':'bot000000001'}").On("load_ronda_challenge", Error);
         M.ProcessMenu(5);
+        w.Frame();
         Assert.True(Shown(M._botsPanel));
         M.PressedBotMatchType();
         M.PressedBotMatchType();
@@ -260,6 +283,7 @@ public class MenuTests
         Assert.Equal("Ronda 41 ", M._typeBotButt.transform.GetChild(0).GetComponent<Text>().text);
         Assert.Equal(" 3 Players", M._NumBotButt.transform.GetChild(0).GetComponent<Text>().text);
         M.PressedStartBotMatch();
+        w.Frame();
         JsonObject create = w.Last("CreateChallengeRequest");
         Assert.Equal("ronda", (string)create["challengeShortCode"]);
         Assert.Equal(3, (int)create["maxPlayers"]);
@@ -276,6 +300,7 @@ public class MenuTests
         World w = new World().SignIn();
         w.On("get_reward", "{'scriptData':{'reward':[{'Lwyen':'copas','Nemra':'1'},{'Lwyen':'dheb','Nemra':'12'}]}}");
         M.ProcessMenu(7);
+        w.Frame();
         Assert.True(Shown(M._decksPanel));
         Assert.Equal(LanguageManager.Instance.GetTextValue("wait4ad"), M._deckLabel.text);
         M.WatchVideoAd();
@@ -292,6 +317,7 @@ public class MenuTests
         Assert.True(Shown(M._changeDeckButt));
         Assert.False(Shown(M._watchAdButt));
         M.changeDeck();
+        w.Frame();
         Assert.Equal(0, (int)w.Last("toggle_deck")["val"]);
         Assert.Equal("Illustrated deck", M._changeDeckButt.transform.GetChild(0).GetComponent<Text>().text);
     }
@@ -299,9 +325,11 @@ public class MenuTests
     [Fact]
     public void BackReopensTheLastPanelAndQuitEnds()
     {
-        new World().SignIn().On("toggle_city", Error);
+        World w = new World().SignIn().On("toggle_city", Error);
         M.ProcessMenu(4);
+        w.Frame();
         M.ToggleShowCity();
+        w.Frame();
         M.PressedBack();
         Assert.False(Shown(M._infoPanel));
         Assert.True(Shown(M._optionsPanel));

@@ -93,6 +93,7 @@ public class World
         Obretia.GlobalGameManager.instance._loadedChallenge = "chal000001";
         SceneManager.LoadScene(scene);
         Frame();
+        Frame();
         return this;
     }
 }

@@ -1,7 +1,8 @@
 // Replacement of the online game service's client library. The service itself is a stand-in:
 // a hook (request JSON in, answer JSON out) set by the start and the tests.
 using System;
-using System.Text.Json.Nodes;
+using System.Collections.Generic;
+using UnityEngine;
 using GameSparks.Api.Messages;
 
 namespace GameSparks.Core
@@ -43,6 +44,34 @@ namespace GameSparks.Core
                 case ".ScriptMessage":
                     Raise(ScriptMessage.Listener, new ScriptMessage(data));
                     break;
+            }
+        }
+
+        // Answers reach their callbacks from the engine's loop on the next frame, as they would
+        // from the network: never inside the code that sent the request.
+        static Dispatcher _dispatcher;
+
+        internal static void Deliver(Action callback)
+        {
+            if (_dispatcher == null)
+            {
+                GameObject go = new GameObject("GameSparks");
+                UnityEngine.Object.DontDestroyOnLoad(go);
+                _dispatcher = go.AddComponent<Dispatcher>();
+            }
+            _dispatcher._answers.Enqueue(callback);
+        }
+
+        class Dispatcher : MonoBehaviour
+        {
+            internal readonly Queue<Action> _answers = new Queue<Action>();
+
+            void Update()
+            {
+                while (_answers.Count > 0)
+                {
+                    _answers.Dequeue()();
+                }
             }
         }
 
