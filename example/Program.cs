@@ -210,9 +210,12 @@ public class Screen
         return label.EndsWith("]") ? label + "." + go.name : go.name;
     }
 
+    // A sprite of the alternative pack carries that deck's name: "alternative/copas_1".
     static string Sprite(Image image)
     {
-        return image.sprite == null ? "none" : image.sprite.name;
+        if (image.sprite == null) return "none";
+        Sprite alternative = Scenes._alternativeDeck.GetSprite(image.sprite.name);
+        return ReferenceEquals(image.sprite, alternative) ? Scenes._alternativeDeck.name + "/" + image.sprite.name : image.sprite.name;
     }
 
     static string Name(Color c)
