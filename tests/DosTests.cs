@@ -64,13 +64,14 @@ public class DosTests
         w.Frame();
     }
 
-    static void Tap(World w, string card)
+    // Taps the card, that many times before the next frame.
+    static void Tap(World w, string card, int times = 1)
     {
         Transform hand = DosGameManager.instance._handViewContent;
         for (int i = 0; i < hand.childCount; i++)
         {
             if (hand.GetChild(i).GetComponent<Image>().sprite.name != card) continue;
-            hand.GetChild(i).GetComponent<Button>().onClick.Invoke();
+            for (int t = 0; t < times; t++) hand.GetChild(i).GetComponent<Button>().onClick.Invoke();
             w.Frame();
             return;
         }
@@ -201,7 +202,7 @@ public class DosTests
 
         w.On("dos_combo", NewCards("{'Lwyen':'dheb','Nemra':'8'},{'Lwyen':'zrawet','Nemra':'6'}"));
         w.Push(Turn("me", 0, 2));
-        Tap(w, "copas_5");
+        Tap(w, "copas_5", 2); // the second tap comes before the first one's answer
         Sent(w, "dos_combo");
         Assert.Single(w.SentAs("play_card"));
         Assert.Equal("copas_5 copas_2 dheb_8 zrawet_6", Hand());
@@ -245,7 +246,9 @@ public class DosTests
         w.Push(Turn("me", 0, 2));
         Assert.Empty(w.SentAs("dos_combo"));
         Tap(w, "copas_2");
-        w.Push(Turn("me", 0, 4));
+        GameSparks.Core.GS.Push(World.J(Turn("me", 0, 4)));
+        Draw(w); // refused: the automatic combo's answer is on its way
+        Assert.Single(w.SentAs("dos_combo"));
         Sent(w, "dos_combo");
         Assert.Equal("copas_5 dheb_8", Hand());
     }

@@ -94,7 +94,7 @@ public class MenuTests
         Assert.False(M._nextPageStartedButt.interactable);
         M.PressedNextStartedChalsPage();
         w.Frame();
-        Assert.Equal(1, (int)w.Last("ListChallengeRequest")["offset"]);
+        Assert.Equal(10, (int)w.Last("ListChallengeRequest")["offset"]);
         Assert.True(M._prevPageStartedButt.interactable);
         Assert.Equal("2", M._pageResultsStartedChals.text);
         Pick(0);
@@ -190,7 +190,7 @@ public class MenuTests
         Assert.Equal(2, w.SentAs("FindChallengeRequest").Count);
         M.PressedNextAvailableChalsPage();
         w.Frame();
-        Assert.Equal(1, (int)w.Last("FindChallengeRequest")["offset"]);
+        Assert.Equal(10, (int)w.Last("FindChallengeRequest")["offset"]);
     }
 
     [Fact]
@@ -204,7 +204,7 @@ public class MenuTests
         Assert.True(Shown(M._statsPanel));
         Assert.Equal("dos_ld", (string)w.Last("LeaderboardDataRequest")["leaderboardShortCode"]);
         Assert.Equal("Ali", M._statsNamesList[0].text);
-        Assert.Equal(Color.white, M._statsNamesList[0].color);
+        Assert.Equal(Color.black, M._statsNamesList[0].color);
         Assert.Equal("Sam", M._statsNamesList[1].text);
         Assert.Equal("42", M._statsPointsList[1].text);
         Assert.Equal(Color.yellow, M._statsPointsList[1].color);

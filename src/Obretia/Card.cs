@@ -83,6 +83,9 @@ namespace Obretia
 									// here sends dos_combo instead of the card.
 									if (_n != "2") {
 
+									// As with aces, the turn ends before the request is sent.
+									DosGameManager.instance._myTurn = false;
+
 									// Set data
 									LogEventRequest requestDraw = new LogEventRequest ();
 									requestDraw.SetEventAttribute ("chal_id", GlobalGameManager.instance._loadedChallenge);

@@ -162,8 +162,9 @@ namespace Obretia {
                 if(!msg.HasErrors) {
                     string who = ArabicFixer.Fix(msg.BaseData.GetGSData("data").GetString("who"));
                     _specialMoveText.text = who + " : " + ArabicFixer.Fix(LanguageManager.Instance.GetTextValue("acecombo"));
-                    // The text is cleared after five scaled seconds, and a newer message
-                    // overwrites it before then.
+                    // The text is cleared five scaled seconds after the latest message, so a
+                    // newer one restarts the clear.
+                    StopCoroutine("TurnOffSpecialText");
                     StartCoroutine("TurnOffSpecialText");
                 }
             } else if(string.Equals(msg.ExtCode, "doss")) {
@@ -175,6 +176,7 @@ namespace Obretia {
                     // GetInt returns a nullable value, so a missing "count" throws here.
                     int count = msg.BaseData.GetGSData("data").GetInt("count").Value;
                     _specialMoveText.text = who + " : " + ArabicFixer.Fix(LanguageManager.Instance.GetTextValue("doscombo")) + " : " + count;
+                    StopCoroutine("TurnOffSpecialText");
                     StartCoroutine("TurnOffSpecialText");
                 }
             } else if(string.Equals(msg.ExtCode, "nomorecards")) {
@@ -197,8 +199,8 @@ namespace Obretia {
         IEnumerator TurnOffSpecialText() {
             yield return new WaitForSeconds(5);
             _specialMoveText.text = string.Empty;
-            // Stopping by name also stops any other TurnOffSpecialText started by a later message,
-            // so only one clear is pending at a time.
+            // Each message stops the pending clear before starting its own, so only one is
+            // pending at a time.
             StopCoroutine("TurnOffSpecialText");
         }
         // Use this for initialization
@@ -317,6 +319,9 @@ namespace Obretia {
             if(_aceFactor > 0) {
                 if(!CheckIfHaveAce()) {
                     if(!CheckConnectionStatus()) return;
+                    // The turn ends before the request is sent, so a deck tap while it is in
+                    // flight sends no second combo.
+                    _myTurn = false;
                     new GameSparks.Api.Requests.LogEventRequest().SetEventAttribute(
                          "chal_id", GlobalGameManager.instance._loadedChallenge
                   ).SetEventKey("ace_combo").Send((response) => {
@@ -333,6 +338,7 @@ namespace Obretia {
                 if(_dosFactor > 0) {
                     if(!CheckIfHaveDos()) {
                         if(!CheckConnectionStatus()) return;
+                        _myTurn = false;
                         new GameSparks.Api.Requests.LogEventRequest().SetEventAttribute(
                            "chal_id", GlobalGameManager.instance._loadedChallenge
                     ).SetEventKey("dos_combo").Send((response) => {

@@ -266,14 +266,16 @@ public class MenusManager : MonoBehaviour {
 	}
 	private void OnDestroy(){
 		LanguageManager.Instance.OnChangeLanguage -= OnLanguageChanged;
-		_adBanner.OnAdLoaded -= HandleOnAdLoaded;
-		_adBanner.OnAdFailedToLoad -= HandleOnAdFailedToLoad;
 		if(_adBanner != null){
+			_adBanner.OnAdLoaded -= HandleOnAdLoaded;
+			_adBanner.OnAdFailedToLoad -= HandleOnAdFailedToLoad;
 			_adBanner.Destroy();
 		}
-		rewardBasedVideo.OnAdFailedToLoad -= HandleRewardBasedVideoFailedToLoad;
-		rewardBasedVideo.OnAdRewarded -= HandleRewardBasedVideoRewarded;
-		rewardBasedVideo.OnAdClosed -= HandleRewardBasedVideoClosed;
+		if(rewardBasedVideo != null){
+			rewardBasedVideo.OnAdFailedToLoad -= HandleRewardBasedVideoFailedToLoad;
+			rewardBasedVideo.OnAdRewarded -= HandleRewardBasedVideoRewarded;
+			rewardBasedVideo.OnAdClosed -= HandleRewardBasedVideoClosed;
+		}
 	}
 	public void HandleOnAdLoaded(object sender, EventArgs args){
 		Debug.Log("OnAdLoaded event received. banner");
@@ -771,11 +773,14 @@ public class MenusManager : MonoBehaviour {
 			return;
 		}
 
+		// The yellow of the player's own row is cleared too, so it marks no other player later.
 		foreach(Text t in _statsNamesList){
 			t.text = string.Empty;
+			t.color = Color.black;
 		}
 		foreach(Text t in _statsPointsList){
 			t.text = string.Empty;
+			t.color = Color.black;
 		}
 		_myRankText.text = string.Empty;
 
@@ -1010,12 +1015,12 @@ public class MenusManager : MonoBehaviour {
 		_playChalButton.gameObject.SetActive(false);
 		ResetButtons();
 
-		// The offset passed here is the page counter itself, which the prev and next buttons
-		// change by 1.
+		// The offset passed here is the page counter, which the prev and next buttons change by
+		// 1, so the request skips 10 entries a page.
 		new ListChallengeRequest()
 			.SetState("RUNNING")
 			.SetEntryCount(10)
-			.SetOffset(off)
+			.SetOffset(off * 10)
 			.Send((response) => {
 			 if(!response.HasErrors){
 			 	_latestActivePanel.gameObject.SetActive(false);
@@ -1357,7 +1362,7 @@ public class MenusManager : MonoBehaviour {
 		new FindChallengeRequest()
 			.SetAccessType("PUBLIC")
 			.SetCount(10)
-			.SetOffset(off)
+			.SetOffset(off * 10)
 			.Send((response) => {
 			 if(!response.HasErrors){
 			 	_latestActivePanel.gameObject.SetActive(false);
