@@ -120,7 +120,7 @@ namespace Obretia
 												foreach (GSData data in dataCard) {
 
 													// Get card data
-													GameObject newInHand = Instantiate (DosGameManager.instance._dosCardPrefab) as GameObject;
+													GameObject newInHand = Instantiate (DosGameManager.instance._dosCardPrefab);
 													Card card = newInHand.GetComponent<Card> ();
 													card._l = data.GetString ("Lwyen");
 													card._n = data.GetString ("Nemra");

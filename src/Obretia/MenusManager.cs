@@ -1264,7 +1264,7 @@ public class MenusManager : MonoBehaviour {
 		// give maxPlayers 3 and an end time two days after the local time now.
 		long maxp = (long)_maxPSlider.value; 
 		DateTime endTimeInDate = System.DateTime.Now;
-		endTimeInDate = endTimeInDate.AddDays((double)_endtimeSlide.value);
+		endTimeInDate = endTimeInDate.AddDays(_endtimeSlide.value);
 		if(_gameTypeSelected == 0){
 			new CreateChallengeRequest()
 				.SetAccessType("PUBLIC")

@@ -188,7 +188,7 @@ namespace Obretia
 	    					// The initial hand uses lowercase keys "lwyen"/"nemra", while table,
 	    					// derba and live event cards use "Lwyen"/"Nemra".
 	    					foreach (GSData data in response.ScriptData.GetGSDataList("hand")) {
-	    						GameObject newCard = Instantiate(_rondaCardPrefab) as GameObject;
+	    						GameObject newCard = Instantiate(_rondaCardPrefab);
 				
 	    						RondaCard thisCard = newCard.GetComponent<RondaCard>();
 				
@@ -353,7 +353,7 @@ namespace Obretia
     			if (!msg.HasErrors) {
     				List<GSData> TRReturn = msg.BaseData.GetGSData ("data").GetGSDataList ("TRezList");
     				foreach (GSData data in TRReturn) {
-    					string id = data.GetString ("id").ToString ();
+    					string id = data.GetString ("id");
     					string tr = data.GetString ("RT");
     					int idx = myFindIdx (id);
 				
@@ -420,7 +420,7 @@ namespace Obretia
 				
     				List<GSData> newHand = msg.BaseData.GetGSData ("data").GetGSDataList ("newhand");
     				foreach (GSData data in newHand) {
-    					GameObject newCard = Instantiate (_rondaCardPrefab) as GameObject;
+    					GameObject newCard = Instantiate (_rondaCardPrefab);
 				
     					RondaCard thisCard = newCard.GetComponent<RondaCard>();
 				
