@@ -339,7 +339,6 @@ public class MenusManager : MonoBehaviour {
 		_ongoingText.text = ArabicFixer.Fix(lg.GetTextValue("ongoingHeader"));
 		_welcomeLabelText.text = ArabicFixer.Fix(lg.GetTextValue("welcome"));
 		_chalInfoHeaderText.text = ArabicFixer.Fix(lg.GetTextValue("challengeInfoHeader"));
-		_welcomeLabelText.text = ArabicFixer.Fix(lg.GetTextValue("welcome"));
 		_howToText.text = ArabicFixer.Fix(lg.GetTextValue("howtoplay"));
 		_createHeaderText.text = ArabicFixer.Fix(lg.GetTextValue("createchallenge"));
 		_mychalsHeaderText.text = ArabicFixer.Fix(lg.GetTextValue("mychallenges"));
@@ -634,8 +633,8 @@ public class MenusManager : MonoBehaviour {
 			GlobalGameManager.instance._myId = playerPrefs.GetString("_id");
 			// The server sends these two preferences as integers. Only 1 means on, and any other
 			// value means off.
-			GlobalGameManager.instance._showCity = playerPrefs.GetInt("showCity")==1 ? true : false;
-			GlobalGameManager.instance._showCountry = playerPrefs.GetInt("showCountry")==1 ? true : false;
+			GlobalGameManager.instance._showCity = playerPrefs.GetInt("showCity")==1;
+			GlobalGameManager.instance._showCountry = playerPrefs.GetInt("showCountry")==1;
 			// A missing boolean is read as false.
 			GlobalGameManager.instance._showNotifs = response.ScriptData.GetBoolean("notifs").GetValueOrDefault();
 			GlobalGameManager.instance._useStandardDeck = response.ScriptData.GetBoolean("stdDeck").GetValueOrDefault();
@@ -1263,8 +1262,7 @@ public class MenusManager : MonoBehaviour {
 		// The slider values are used as they are. For example, 3 players and 2 days on the sliders
 		// give maxPlayers 3 and an end time two days after the local time now.
 		long maxp = (long)_maxPSlider.value; 
-		DateTime endTimeInDate = System.DateTime.Now;
-		endTimeInDate = endTimeInDate.AddDays(_endtimeSlide.value);
+		DateTime endTimeInDate = System.DateTime.Now.AddDays(_endtimeSlide.value);
 		if(_gameTypeSelected == 0){
 			new CreateChallengeRequest()
 				.SetAccessType("PUBLIC")

@@ -51,8 +51,6 @@ namespace Obretia
 				_gamePanel.gameObject.SetActive(false);
 				_textInfoPanel.text = ArabicFixer.Fix (SmartLocalization.LanguageManager.Instance.GetTextValue ("error"));
 				_infoPanel.gameObject.SetActive (true);
-			} else {
-				
 			}
     		return GS.Available;
     	}
@@ -611,8 +609,7 @@ namespace Obretia
     				return cnt;
     			cnt++;
     		}
-    		cnt = -1;
-    		return cnt;
+    		return -1;
     	}
     
     	void TurnTakenHandler(ChallengeTurnTakenMessage msg) {
