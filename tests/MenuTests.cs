@@ -222,7 +222,6 @@ public class MenuTests
     {
         World w = new World().SignIn();
         M.ProcessMenu(4);
-        w.Frame();
         Assert.True(Shown(M._optionsPanel));
         M.ToggleShowCity();
         w.Frame();
@@ -252,7 +251,6 @@ public class MenuTests
     {
         World w = new World().SignIn().On("toggle_country", Error).On("switch_lg", Error);
         M.ProcessMenu(4);
-        w.Frame();
         M.ToggleShowCountry();
         w.Frame();
         Assert.False(GlobalGameManager.instance._showCountry);
@@ -275,7 +273,6 @@ public class MenuTests
     {
         World w = new World().SignIn().On("CreateChallengeRequest", "{'challengeInstanceId':'bot000000001'}").On("load_ronda_challenge", Error);
         M.ProcessMenu(5);
-        w.Frame();
         Assert.True(Shown(M._botsPanel));
         M.PressedBotMatchType();
         M.PressedBotMatchType();
@@ -300,7 +297,6 @@ public class MenuTests
         World w = new World().SignIn();
         w.On("get_reward", "{'scriptData':{'reward':[{'Lwyen':'copas','Nemra':'1'},{'Lwyen':'dheb','Nemra':'12'}]}}");
         M.ProcessMenu(7);
-        w.Frame();
         Assert.True(Shown(M._decksPanel));
         Assert.Equal(LanguageManager.Instance.GetTextValue("wait4ad"), M._deckLabel.text);
         M.WatchVideoAd();
@@ -327,7 +323,6 @@ public class MenuTests
     {
         World w = new World().SignIn().On("toggle_city", Error);
         M.ProcessMenu(4);
-        w.Frame();
         M.ToggleShowCity();
         w.Frame();
         M.PressedBack();
